@@ -10,6 +10,7 @@ namespace CatgoryCorpusBuilder
     class Program
     {
         static string basedir = @"D:\Discs\apps\zip\Top";
+        static string top = Path.DirectorySeparatorChar + "Top" + Path.DirectorySeparatorChar;
 
         static int leveldeep = 4;
         static Queue<string> q = new Queue<string>(100000);
@@ -17,6 +18,7 @@ namespace CatgoryCorpusBuilder
         //-------------------------------------------
         static void Main(string[] args)
         {
+            if (args.Length > 0) { basedir = Path.GetFullPath(args[0]); }
             string[] s = Directory.GetDirectories(basedir); 
             foreach(string d1 in s)
             {
@@ -25,12 +27,11 @@ namespace CatgoryCorpusBuilder
             Thread[] th = new Thread[17];
            
             //--------------------------------
-            while (q.Count > 0){
+            while (q.Count > 0 || th.Any(t => t != null && t.IsAlive)){
                 for (int f = 0; f < th.Length; f++) { 
-                    // A slot gets a new worker when it is empty, finished, not in the Running
-                    // state, or its name is in donethreads. Each worker handles one folder and
-                    // then ends.
-                    if (th[f] == null || !th[f].IsAlive || th[f].ThreadState != ThreadState.Running || donethreads.Contains("t" + f)){ //if the thread is dead
+                    // A slot gets a new worker when it is empty, finished, or its name is in
+                    // donethreads. Each worker handles one folder and then ends.
+                    if (th[f] == null || !th[f].IsAlive || donethreads.Contains("t" + f)){ //if the thread is dead
                         if (donethreads.Contains("t" + f))
                         {
                             donethreads.Remove("t" + f);
@@ -41,8 +42,7 @@ namespace CatgoryCorpusBuilder
                         Console.WriteLine("Using Thread :" + f + " !!!");
                         th[f] = new Thread(new ThreadStart(analyze));
                         th[f].Name = "t" + f;
-                        // Main exits once the queue is empty. Workers still running can then add
-                        // subfolders that no new worker will pick up.
+                        // Main goes on while the queue holds folders or a worker is alive.
                         th[f].Start(); //start the thread above
                     }
                 }
@@ -57,12 +57,12 @@ namespace CatgoryCorpusBuilder
         { 
             // Depth is measured from the part after "\Top\". A path without that marker is kept
             // whole.
-            string subpath = dir.Contains("\\Top\\") ? dir.Split(new string[] { "\\Top\\" },StringSplitOptions.None)[1] : dir;
-            string ct = cat.Contains("\\Top\\") ? cat.Split(new string[] { "\\Top\\" },StringSplitOptions.None)[1] : cat;
+            string subpath = dir.Contains(top) ? dir.Split(new string[] { top },StringSplitOptions.None)[1] : dir;
+            string ct = cat.Contains(top) ? cat.Split(new string[] { top },StringSplitOptions.None)[1] : cat;
 
             // With leveldeep 4, "A\B\C\D" has 4 parts and is loaded, while "A\B\C\D\E" has 5 and
-            // is skipped. A path containing ':' is never cut, so basedir itself is always walked.
-            if(subpath.Split(new char[] {'\\'}).Length > leveldeep && !subpath.Contains(":")){
+            // is skipped. A rooted path is never cut, so basedir itself is always walked.
+            if(subpath.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(subpath)){
                 return;
             }
 
@@ -77,7 +77,7 @@ namespace CatgoryCorpusBuilder
             //----------------------
             if(exclude)
             {
-                string[] u = cat.Split(new string[] {"\\Top\\"},StringSplitOptions.None);
+                string[] u = cat.Split(new string[] {top},StringSplitOptions.None);
                 if(u.Length>1)
                 { 
                     // The words of the category path, plus world, region and reference, decide
@@ -85,7 +85,7 @@ namespace CatgoryCorpusBuilder
                     // Music. Any folder whose path contains one of these words,
                     // case-insensitively, is skipped along with all its subfolders.
                     string str = u[1]+",world,region,reference";
-                    string[] spl = str.Split(new string[] { "\\", "_", "," }, StringSplitOptions.None);
+                    string[] spl = str.Split(new string[] { Path.DirectorySeparatorChar.ToString(), "_", "," }, StringSplitOptions.None);
                     foreach (string sx in spl)
                     {
                         // Empty parts and "and" are ignored, so a name like "Arts_and_Music" does
@@ -183,22 +183,22 @@ namespace CatgoryCorpusBuilder
                     return;
                 }
                 //------------------
-                string subpath = dir.Contains("\\Top\\") ? dir.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] : dir;
+                string subpath = dir.Contains(top) ? dir.Split(new string[] { top }, StringSplitOptions.None)[1] : dir;
                 
-                if(subpath.Split(new char[]{'\\'}).Length > leveldeep && !subpath.Contains(":")) {
+                if(subpath.Split(Path.DirectorySeparatorChar).Length > leveldeep && !Path.IsPathRooted(subpath)) {
                     return;
                 }
            
-                Console.WriteLine(dir.Split(new string[] { "\\Top\\" }, StringSplitOptions.None)[1] + " " + File.Exists(dir + "\\corpus.txt"));
+                Console.WriteLine(dir.Split(new string[] { top }, StringSplitOptions.None)[1] + " " + File.Exists(dir + Path.DirectorySeparatorChar + "corpus.txt"));
                 Console.WriteLine("=========================================================");
                 //------------------ 
 
-                if (File.Exists(dir + "\\corpus.txt"))
+                if (File.Exists(dir + Path.DirectorySeparatorChar + "corpus.txt"))
                 {
-                    File.Delete(dir + "\\corpus.txt");
+                    File.Delete(dir + Path.DirectorySeparatorChar + "corpus.txt");
                 }
 
-                if (!File.Exists(dir + "\\corpus.txt"))
+                if (!File.Exists(dir + Path.DirectorySeparatorChar + "corpus.txt"))
                 { 
                     Filter fr = new Filter();
                     Corpus hits = new Corpus();
@@ -221,11 +221,11 @@ namespace CatgoryCorpusBuilder
                     Console.WriteLine("processing: " + dir);
                     fr.Load(misses, hits); //generates the filter
                     Console.WriteLine("saving: " + dir);
-                    if (File.Exists(dir + "\\corpus.txt"))
+                    if (File.Exists(dir + Path.DirectorySeparatorChar + "corpus.txt"))
                     {
-                        File.Delete(dir + "\\corpus.txt");
+                        File.Delete(dir + Path.DirectorySeparatorChar + "corpus.txt");
                     }
-                    fr.ToFile(dir + "\\corpus.txt");
+                    fr.ToFile(dir + Path.DirectorySeparatorChar + "corpus.txt");
                     fr = null;
                     Console.WriteLine("saved: " + dir);
                 }
