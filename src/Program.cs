@@ -42,7 +42,6 @@ namespace CatgoryCorpusBuilder
                         Console.WriteLine("Using Thread :" + f + " !!!");
                         th[f] = new Thread(new ThreadStart(analyze));
                         th[f].Name = "t" + f;
-                        // Main goes on while the queue holds folders or a worker is alive.
                         th[f].Start(); //start the thread above
                     }
                 }

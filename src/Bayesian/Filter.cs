@@ -14,7 +14,6 @@ namespace AnswerCloudKnownObjects.Bayesian
 
         public void Load(Corpus misses, Corpus hits)
         {
-            probabilities.Clear();
             double ng = misses.Tokens.Values.Sum(), nb = hits.Tokens.Values.Sum();
             foreach (string token in misses.Tokens.Keys.Union(hits.Tokens.Keys))
             {
