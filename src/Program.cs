@@ -31,10 +31,15 @@ namespace CatgoryCorpusBuilder
                 for (int f = 0; f < th.Length; f++) { 
                     // A slot gets a new worker when it is empty, finished, or its name is in
                     // donethreads. Each worker handles one folder and then ends.
-                    if (th[f] == null || !th[f].IsAlive || donethreads.Contains("t" + f)){ //if the thread is dead
-                        if (donethreads.Contains("t" + f))
+                    bool done;
+                    lock (donethreads) { done = donethreads.Contains("t" + f); }
+                    if (th[f] == null || !th[f].IsAlive || done){ //if the thread is dead
+                        lock (donethreads)
                         {
-                            donethreads.Remove("t" + f);
+                            if (donethreads.Contains("t" + f))
+                            {
+                                donethreads.Remove("t" + f);
+                            }
                         }
                         // Every new worker adds a one-second wait, so the loop starts at most
                         // about one worker per second.
@@ -81,7 +86,7 @@ namespace CatgoryCorpusBuilder
                 { 
                     // The words of the category path, plus world, region and reference, decide
                     // which folders are left out. "X\Arts\Movies_Music" gives Arts, Movies and
-                    // Music. Any folder whose path contains one of these words,
+                    // Music. Any folder whose path below basedir contains one of these words,
                     // case-insensitively, is skipped along with all its subfolders.
                     string str = u[1]+",world,region,reference";
                     string[] spl = str.Split(new string[] { Path.DirectorySeparatorChar.ToString(), "_", "," }, StringSplitOptions.None);
@@ -89,7 +94,7 @@ namespace CatgoryCorpusBuilder
                     {
                         // Empty parts and "and" are ignored, so a name like "Arts_and_Music" does
                         // not exclude every path containing "and".
-                        if (sx != "" && sx.ToLower()!="and" && dir.ToLower().Contains(sx.ToLower()))
+                        if (sx != "" && sx.ToLower()!="and" && dir.Substring(basedir.Length).ToLower().Contains(sx.ToLower()))
                         {
                             if (exclude) { return; }
                         }
@@ -115,21 +120,26 @@ namespace CatgoryCorpusBuilder
                     {
                         try
                         {
-                            // A saved _Processed file holds the page's token counts. It is merged
-                            // in place of the raw text, which avoids tokenizing the page again.
-                            if (File.Exists(fn.Replace(".txt", "_Processed.txt")))
+                            // Workers walk the same pages at once. The lock on the page's name keeps
+                            // one from reading a _Processed file while another still writes it.
+                            lock (string.Intern(fn))
                             {
-                                crp.Merge(new Corpus(fn.Replace(".txt", "_Processed.txt"), true));
-                            }
-                            else
-                            {
-                                Corpus cp = new Corpus(fn);
-                                if (   !File.Exists(fn.Replace(".txt", "_Processed.txt")))
-                                {                                 
-                                    cp.SaveTokenCounts(fn.Replace(".txt", "_Processed.txt"));
-                                } 
-                                crp.Merge(cp);
-                                cp = null;
+                                // A saved _Processed file holds the page's token counts. It is merged
+                                // in place of the raw text, which avoids tokenizing the page again.
+                                if (File.Exists(fn.Replace(".txt", "_Processed.txt")))
+                                {
+                                    crp.Merge(new Corpus(fn.Replace(".txt", "_Processed.txt"), true));
+                                }
+                                else
+                                {
+                                    Corpus cp = new Corpus(fn);
+                                    if (   !File.Exists(fn.Replace(".txt", "_Processed.txt")))
+                                    {                                 
+                                        cp.SaveTokenCounts(fn.Replace(".txt", "_Processed.txt"));
+                                    } 
+                                    crp.Merge(cp);
+                                    cp = null;
+                                }
                             }
                         }
                         catch(Exception e)
@@ -202,6 +212,7 @@ namespace CatgoryCorpusBuilder
                     Filter fr = new Filter();
                     Corpus hits = new Corpus();
                     Corpus misses = new Corpus();
+                    bool loaded = true;
                     try
                     {
                         Console.WriteLine("Loading hits");
@@ -211,22 +222,27 @@ namespace CatgoryCorpusBuilder
                     {
                         Console.WriteLine(s.Message);
                         Console.Write(s.StackTrace);
+                        loaded = false;
                     }
-                    Console.WriteLine("Loading misses");
-                    // Misses come from the whole tree under basedir. The exclude rule keeps out
-                    // folders that share words with this category.
-                    loadrec(misses, dir, basedir, true);
-
-                    Console.WriteLine("processing: " + dir);
-                    fr.Load(misses, hits); //generates the filter
-                    Console.WriteLine("saving: " + dir);
-                    if (File.Exists(dir + Path.DirectorySeparatorChar + "corpus.txt"))
+                    // A category whose hits failed to load gets no corpus.
+                    if (loaded)
                     {
-                        File.Delete(dir + Path.DirectorySeparatorChar + "corpus.txt");
+                        Console.WriteLine("Loading misses");
+                        // Misses come from the whole tree under basedir. The exclude rule keeps out
+                        // folders that share words with this category.
+                        loadrec(misses, dir, basedir, true);
+
+                        Console.WriteLine("processing: " + dir);
+                        fr.Load(misses, hits); //generates the filter
+                        Console.WriteLine("saving: " + dir);
+                        if (File.Exists(dir + Path.DirectorySeparatorChar + "corpus.txt"))
+                        {
+                            File.Delete(dir + Path.DirectorySeparatorChar + "corpus.txt");
+                        }
+                        fr.ToFile(dir + Path.DirectorySeparatorChar + "corpus.txt");
+                        fr = null;
+                        Console.WriteLine("saved: " + dir);
                     }
-                    fr.ToFile(dir + Path.DirectorySeparatorChar + "corpus.txt");
-                    fr = null;
-                    Console.WriteLine("saved: " + dir);
                 }
 
                 string[] dirs = Directory.GetDirectories(dir);
@@ -267,7 +283,10 @@ namespace CatgoryCorpusBuilder
                     Console.WriteLine("Closing Thread :" + nm + " !!!");
                     // Adding the name here lets Main reuse this slot even if the thread has not
                     // finished yet.
-                    donethreads.Add(nm);
+                    lock (donethreads)
+                    {
+                        donethreads.Add(nm);
+                    }
                     // Abort raises ThreadAbortException in this thread, so the "Closed Thread"
                     // line normally does not print.
                     Thread.CurrentThread.Abort();

@@ -34,6 +34,7 @@ namespace CatgoryCorpusBuilder.Tests
             Page(top, "Science", "page_4_Processed_Processed.txt", "stale\t10\n");
             Page(top, "Science/Arts_History", "page_1.txt", Repeat("fresco", 5));
             Page(top, "Regional", "page_1.txt", Repeat("lakeside", 5));
+            string data = Page(top, "Data", "page_1.txt", Repeat("records", 5));
 
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/bin/Debug/net48/CatgoryCorpusBuilder.exe");
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + top + "\"");
@@ -60,6 +61,8 @@ namespace CatgoryCorpusBuilder.Tests
             Assert.DoesNotContain("unplanted", corpus);
             Assert.DoesNotContain("fresco", corpus);
             Assert.DoesNotContain("lakeside", corpus);
+            // "data" in the folders above Top leaves no misses out of the Data category.
+            Assert.Contains("painting\t0.01\n", File.ReadAllText(Path.Combine(data, "corpus.txt")));
             Assert.True(File.Exists(Path.Combine(silent, "page_1_Processed.txt")));
             Assert.True(File.Exists(Path.Combine(science, "page_3_Processed.txt")));
             Assert.False(File.Exists(Path.Combine(science, "page_4_Processed_Processed.txt")));
