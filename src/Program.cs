@@ -70,9 +70,7 @@ namespace CatgoryCorpusBuilder
                 return;
             }
 
-            DateTime nw2 = DateTime.Now;
-            TimeSpan sp = nw2.Subtract(lout);
-            if (sp.TotalSeconds > 5)
+            if (DateTime.Now.Subtract(lout).TotalSeconds > 5)
             {
                 lout = DateTime.Now;
                 Console.WriteLine(Thread.CurrentThread.Name + ": [" + ct + "] " + subpath + " "+ exclude);
